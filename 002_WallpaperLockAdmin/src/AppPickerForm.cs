@@ -50,7 +50,7 @@ public class AppPickerForm : Form
         Width = 500,
         Height = 44
     };
-    private readonly TextBox _search = new() { Left = 20, Top = 98, Width = 500, PlaceholderText = "Szukaj..." };
+    private readonly PlaceholderTextBox _search = new() { Left = 20, Top = 98, Width = 500, PlaceholderText = "Szukaj..." };
     private readonly ListView _list = new()
     {
         Left = 20,
@@ -186,7 +186,7 @@ public class AppPickerForm : Form
             // The returned value is ignored. Success is judged only by whether hIcon was filled
             // in, and the struct size is passed so the shell knows the layout of SHFILEINFO.
             SHGetFileInfo(path, 0, ref info, (uint)System.Runtime.InteropServices.Marshal.SizeOf(info), SHGFI_ICON | SHGFI_LARGEICON);
-            if (info.hIcon != nint.Zero)
+            if (info.hIcon != IntPtr.Zero)
             {
                 using var ic = System.Drawing.Icon.FromHandle(info.hIcon);
                 // ToBitmap makes an independent copy, so the icon handle can be destroyed right
