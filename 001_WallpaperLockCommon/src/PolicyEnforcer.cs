@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 using Microsoft.Win32;
 
 namespace WallpaperLock.Common
@@ -95,19 +96,18 @@ namespace WallpaperLock.Common
         }
 
         [DllImport("user32.dll", EntryPoint = "SystemParametersInfo", SetLastError = true, CharSet = CharSet.Auto)]
-        private static extern bool GetDeskWallpaper(int uAction, int uParam, string lpvParam, int fuWinIni);
+        private static extern bool GetDeskWallpaper(int uAction, int uParam, StringBuilder lpvParam, int fuWinIni);
 
         public static bool CurrentWallpaperMatches(string expectedPath)
         {
             // The buffer holds 260 characters, the classic MAX_PATH; longer wallpaper paths are
             // cut off and then fail to match.
-            var current = new string('\0', 260);
+            var current = new StringBuilder(260);
             // 0x0073 asks for the current wallpaper path; the return value is ignored, so on
-            // failure the buffer stays all nulls and the empty path never equals a non-empty
+            // failure the buffer stays empty and the empty path never equals a non-empty
             // expected path.
-            GetDeskWallpaper(0x0073, current.Length, current, 0);
-            // Text after the first null terminator is leftover padding from the buffer.
-            var path = current.Split('\0')[0];
+            GetDeskWallpaper(0x0073, current.Capacity, current, 0);
+            var path = current.ToString();
             // Windows paths are case-insensitive, so the comparison ignores case.
             return string.Equals(path, expectedPath, StringComparison.OrdinalIgnoreCase);
         }
