@@ -19,12 +19,12 @@ namespace WallpaperLock.Common
         /// </summary>
         public static void ApplyMachinePolicy(string wallpaperPath, string lockScreenPath)
         {
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop"))
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop"))
             {
                 key.SetValue("NoChangingWallPaper", 1, RegistryValueKind.DWord);
                 key.SetValue("Wallpaper", wallpaperPath, RegistryValueKind.String);
             }
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\Explorer"))
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\Explorer"))
             {
                 key.SetValue("NoChangingWallpaper", 1, RegistryValueKind.DWord);
             }
@@ -72,11 +72,11 @@ namespace WallpaperLock.Common
         /// </summary>
         public static void RemovePolicy()
         {
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop"))
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop"))
             {
                 key.DeleteValue("NoChangingWallPaper", false);
             }
-            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\Explorer"))
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\Explorer"))
             {
                 key.DeleteValue("NoChangingWallpaper", false);
             }

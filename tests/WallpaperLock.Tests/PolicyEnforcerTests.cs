@@ -6,8 +6,7 @@ namespace WallpaperLock.Tests;
 
 public class PolicyEnforcerTests
 {
-    private const string ActiveDesktop = @"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop";
-    private const string PolicyExplorer = @"SOFTWARE\Policies\Microsoft\Windows\CurrentVersion\Policies\Explorer";
+    private const string ActiveDesktop = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\ActiveDesktop";
     private const string Personalization = @"SOFTWARE\Policies\Microsoft\Windows\Personalization";
     private const string Csp = @"SOFTWARE\Microsoft\Windows\CurrentVersion\PersonalizationCSP";
     private const string Explorer = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Policies\Explorer";
@@ -23,7 +22,7 @@ public class PolicyEnforcerTests
     {
         var wallpaper = "/tmp/wall-" + Guid.NewGuid().ToString("N") + ".png";
         var lockScreen = "/tmp/lock-" + Guid.NewGuid().ToString("N") + ".png";
-        var flags = new[] { (ActiveDesktop, "NoChangingWallPaper"), (PolicyExplorer, "NoChangingWallpaper"), (Personalization, "NoChangingLockScreen"), (Csp, "LockScreenImageStatus"), (Csp, "DesktopImageStatus") };
+        var flags = new[] { (ActiveDesktop, "NoChangingWallPaper"), (Explorer, "NoChangingWallpaper"), (Personalization, "NoChangingLockScreen"), (Csp, "LockScreenImageStatus"), (Csp, "DesktopImageStatus") };
         var paths = new[] { (ActiveDesktop, "Wallpaper", wallpaper), (Personalization, "LockScreenImage", lockScreen), (Csp, "LockScreenImagePath", lockScreen), (Csp, "LockScreenImageUrl", lockScreen), (Csp, "DesktopImagePath", wallpaper), (Csp, "DesktopImageUrl", wallpaper) };
 
         PolicyEnforcer.ApplyMachinePolicy(wallpaper, lockScreen);
