@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using WallpaperLock.Common;
 
 namespace WallpaperLock.Admin;
@@ -12,25 +13,25 @@ public class AppPickerForm : Form
     /// CharSet.Auto must match the DllImport so the fixed-size string fields marshal with the same
     /// character width as SHGetFileInfo expects.
     /// </summary>
-    [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     private struct SHFILEINFO
     {
         public nint hIcon;
         public int iIcon;
         public uint dwAttributes;
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 260)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
         public string szDisplayName;
-        [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.ByValTStr, SizeConst = 80)]
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
         public string szTypeName;
     }
 
     private const uint SHGFI_ICON = 0x100;
     private const uint SHGFI_LARGEICON = 0x0;
 
-    [System.Runtime.InteropServices.DllImport("shell32.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+    [DllImport("shell32.dll", CharSet = CharSet.Auto)]
     private static extern nint SHGetFileInfo(string pszPath, uint dwFileAttributes, ref SHFILEINFO psfi, uint cbSizeFileInfo, uint uFlags);
 
-    [System.Runtime.InteropServices.DllImport("user32.dll")]
+    [DllImport("user32.dll")]
     private static extern bool DestroyIcon(nint handle);
 
     private readonly ImageList _icons = new() { ImageSize = new Size(32, 32), ColorDepth = ColorDepth.Depth32Bit };
@@ -120,11 +121,11 @@ public class AppPickerForm : Form
         {
             _icons.Images.Add(GetIconFor(fullPath));
             // Programs whose .lnk file already exists on the desktop start out checked.
-            var alreadyOnDesktop = System.IO.File.Exists(System.IO.Path.Combine(desktop, lnkFile));
+            var alreadyOnDesktop = File.Exists(Path.Combine(desktop, lnkFile));
             // The image index is the loop counter, which stays in step with _icons only because
             // the image list is cleared first and gets exactly one image per shortcut, in the same
             // order as the items.
-            var item = new ListViewItem(System.IO.Path.GetFileNameWithoutExtension(lnkFile), i) { Checked = alreadyOnDesktop, Tag = lnkFile };
+            var item = new ListViewItem(Path.GetFileNameWithoutExtension(lnkFile), i) { Checked = alreadyOnDesktop, Tag = lnkFile };
             _list.Items.Add(item);
             i++;
         }
@@ -156,14 +157,14 @@ public class AppPickerForm : Form
             if (item.Tag is not string lnkFile || !_shortcuts.TryGetValue(lnkFile, out var source))
                 continue;
 
-            var dest = System.IO.Path.Combine(desktop, lnkFile);
+            var dest = Path.Combine(desktop, lnkFile);
             try
             {
                 // A shortcut already on the desktop is not copied again but is still added to
                 // AddedNames, so the list holds every checked program, including ones that were
                 // ticked from the start.
-                if (!System.IO.File.Exists(dest))
-                    System.IO.File.Copy(source, dest, overwrite: false);
+                if (!File.Exists(dest))
+                    File.Copy(source, dest, overwrite: false);
                 AddedNames.Add(lnkFile);
             }
             catch
@@ -185,10 +186,10 @@ public class AppPickerForm : Form
             var info = new SHFILEINFO();
             // The returned value is ignored. Success is judged only by whether hIcon was filled
             // in, and the struct size is passed so the shell knows the layout of SHFILEINFO.
-            SHGetFileInfo(path, 0, ref info, (uint)System.Runtime.InteropServices.Marshal.SizeOf(info), SHGFI_ICON | SHGFI_LARGEICON);
+            SHGetFileInfo(path, 0, ref info, (uint)Marshal.SizeOf(info), SHGFI_ICON | SHGFI_LARGEICON);
             if (info.hIcon != IntPtr.Zero)
             {
-                using var ic = System.Drawing.Icon.FromHandle(info.hIcon);
+                using var ic = Icon.FromHandle(info.hIcon);
                 // ToBitmap makes an independent copy, so the icon handle can be destroyed right
                 // after. Icon.FromHandle does not take ownership, which is why DestroyIcon is
                 // needed to release the shell's icon.
@@ -203,6 +204,6 @@ public class AppPickerForm : Form
         }
         // Reached when the shell gives no icon or throws, so every shortcut still adds exactly one
         // image and the indices stay aligned.
-        return System.Drawing.SystemIcons.Application.ToBitmap();
+        return SystemIcons.Application.ToBitmap();
     }
 }
